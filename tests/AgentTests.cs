@@ -13,6 +13,7 @@ namespace FolderLock.Tests
     public class AgentTests : IDisposable
     {
         const string Explorer = @"C:\Windows\explorer.exe";
+        const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
         static readonly string Locked = PathUtil.Normalize(Path.GetTempPath() + "Locked");
 
         public void Dispose() { File.Delete(Paths.ConfigFile); }
@@ -26,18 +27,23 @@ namespace FolderLock.Tests
 
         static object Get(AgentContext agent, string field)
         {
-            return typeof(AgentContext).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(agent);
+            return typeof(AgentContext).GetField(field, Private).GetValue(agent);
+        }
+
+        static string[] Blocked(AgentContext agent)
+        {
+            return (string[])Get(agent, "blocked");
         }
 
         static string[] Load(AgentContext agent)
         {
-            typeof(AgentContext).GetMethod("LoadConfigIfChanged", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(agent, null);
-            return (string[])Get(agent, "blocked");
+            typeof(AgentContext).GetMethod("LoadConfigIfChanged", Private).Invoke(agent, null);
+            return Blocked(agent);
         }
 
         static void Check(AgentContext agent, ShellApplication shell)
         {
-            typeof(AgentContext).GetMethod("CheckWindows", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(agent, new object[] { shell });
+            typeof(AgentContext).GetMethod("CheckWindows", Private).Invoke(agent, new object[] { shell });
         }
 
         static string Entry(string path, bool locked)
@@ -51,7 +57,7 @@ namespace FolderLock.Tests
         {
             WriteConfig(Entry(Locked, true) + "]}", 1);
             var agent = new AgentContext();
-            for (int i = 0; i < 50 && ((string[])Get(agent, "blocked")).Length == 0; i++)
+            for (int i = 0; i < 50 && Blocked(agent).Length == 0; i++)
                 Thread.Sleep(100);
             return agent;
         }
@@ -59,7 +65,7 @@ namespace FolderLock.Tests
         [Fact]
         public void StartedAgentLoadsLockedFolders()
         {
-            Assert.Equal(new[] { Locked }, (string[])Get(StartedAgent(), "blocked"));
+            Assert.Equal(new[] { Locked }, Blocked(StartedAgent()));
         }
 
         [Fact]
