@@ -1,16 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Drawing;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
-using System.Runtime.Serialization.Json;
-using System.Security.Principal;
-using System.Security.Cryptography;
 using System.Threading;
 using System.Windows.Forms;
-using FolderLock;
 
 namespace FolderLock
 {
