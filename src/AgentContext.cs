@@ -105,10 +105,9 @@ namespace FolderLock
         void CheckWindows(dynamic shell)
         {
             dynamic wins = shell.Windows();
-            int n = wins.Count;
             // Walks backwards because closing a window can remove it from the collection and shift
             // later indices.
-            for (int i = n - 1; i >= 0; i--)
+            for (int i = wins.Count - 1; i >= 0; i--)
             {
                 dynamic w = null;
                 string path = null;
@@ -118,12 +117,12 @@ namespace FolderLock
                     w = wins.Item(i);
                     if (w == null)
                         continue;
-                    fullName = (string)w.FullName;
+                    fullName = w.FullName;
                     if (fullName == null ||
                         !fullName.EndsWith("explorer.exe", StringComparison.OrdinalIgnoreCase))
                         continue;
                     // Windows whose folder path cannot be read are skipped by the catch below.
-                    path = (string)w.Document.Folder.Self.Path;
+                    path = w.Document.Folder.Self.Path;
                 }
                 catch
                 {
